@@ -303,7 +303,7 @@ namespace RemoteUpdate
                                         byte[] hash = md5.ComputeHash(fs);
                                         for (int i = 0; i < hash.Length; i++)
                                         {
-                                            downloadFileMD5Code += String.Format("{0:x00}", hash[i]);
+                                            downloadFileMD5Code += String.Format("{0:x2}", hash[i]);
                                         }
                                     }
                                     if (!downloadFileMD5Code.Equals(rfv.md5Code))
