@@ -25,7 +25,7 @@ namespace RemoteUpdate
             self = this;
             try
             {
-                airBoardConfig = JsonConvert.DeserializeObject<AirBoardConfig>(File.ReadAllText("config.json"));
+                airBoardConfig = JsonConvert.DeserializeObject<AirBoardConfig>(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "config.json"));
             }
             catch (Exception ce)
             {

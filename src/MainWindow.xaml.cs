@@ -75,7 +75,7 @@ namespace RemoteUpdate
                 abVendor = (string)(_vendor);
             }
 
-            if (File.Exists(curPath))
+            if (File.Exists(rootPath + @"\" + curPath))
             {
                 var v = System.Reflection.Assembly.LoadFile(rootPath + @"\" + curPath).GetName().Version;
                 major = v.Major;
@@ -188,6 +188,7 @@ namespace RemoteUpdate
                 client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(downloadChanged);
                 client.DownloadFileAsync(uri, file);
                 threadEvent.WaitOne();
+                client.Dispose();
             }
             catch (System.Net.WebException we)
             {
