@@ -7,9 +7,9 @@ namespace RemoteUpdate
     {
         protected override WebRequest GetWebRequest(Uri address)
         {
-            var writeableClient = base.GetWebRequest(address);
-            if (writeableClient != null) writeableClient.Timeout = 10000;
-            return writeableClient;
+            var request = base.GetWebRequest(address);
+            if (request != null) request.Timeout = 10000;
+            return request;
         }
     }
 
