@@ -71,8 +71,7 @@ namespace RemoteUpdate
             {
                 var configString = File.ReadAllText(jsonFn);
                 var jsonConfig = Newtonsoft.Json.Linq.JObject.Parse(configString);
-                var _vendor = jsonConfig.SelectToken("Customer");
-                abVendor = (string)(_vendor);
+                abVendor = (string)jsonConfig.SelectToken("Customer");
             }
 
             if (File.Exists(rootPath + @"\" + curPath))
@@ -193,7 +192,7 @@ namespace RemoteUpdate
             catch (System.Net.WebException we)
             {
             }
-            return downloadErrorFlag ? false : true;
+            return !downloadErrorFlag;
         }
 
         public static HttpWebResponse CreateGetHttpResponse(string url, int? timeout, string userAgent, CookieCollection cookies)
@@ -204,7 +203,7 @@ namespace RemoteUpdate
             }
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
             request.Method = "GET";
-            request.UserAgent = DefaultUserAgent; ;
+            request.UserAgent = DefaultUserAgent;
             if (!string.IsNullOrEmpty(userAgent))
             {
                 request.UserAgent = userAgent;
@@ -239,8 +238,7 @@ namespace RemoteUpdate
                 var downloadPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 try
                 {
-                    HttpWebRequest request;
-                    request = (HttpWebRequest)WebRequest.Create(jsonFileName);
+                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(jsonFileName);
                     request.Method = "GET";
                     request.Timeout = 10000;
                     using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
