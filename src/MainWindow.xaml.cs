@@ -224,7 +224,7 @@ namespace RemoteUpdate
         {
             int count = 3;
             updateInfo json = null;
-            bool checkRFV = false;
+            bool vendorFound = false;
             while (count-- > 0)
             {
                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
@@ -253,7 +253,7 @@ namespace RemoteUpdate
                 {
                     Process.GetCurrentProcess().Kill();
                 }
-                checkRFV = false;
+                vendorFound = false;
                 if (json != null)
                 {
                     string downloadFullPath;
@@ -261,7 +261,7 @@ namespace RemoteUpdate
                     {
                         if (rfv.vendor == abVendor)
                         {
-                            checkRFV = true;
+                            vendorFound = true;
                             if(checkVersion(rfv))
                             {
                                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
@@ -349,7 +349,7 @@ namespace RemoteUpdate
                                 break;
                         }
                     }
-                    if (!checkRFV)
+                    if (!vendorFound)
                     {
                         count = 0;
                         break;
