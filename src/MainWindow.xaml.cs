@@ -74,9 +74,10 @@ namespace RemoteUpdate
                 abVendor = (string)jsonConfig.SelectToken("Customer");
             }
 
-            if (File.Exists(rootPath + @"\" + curPath))
+            var mainProgramPath = rootPath + @"\" + curPath;
+            if (File.Exists(mainProgramPath))
             {
-                var v = System.Reflection.Assembly.LoadFile(rootPath + @"\" + curPath).GetName().Version;
+                var v = System.Reflection.Assembly.LoadFile(mainProgramPath).GetName().Version;
                 major = v.Major;
                 minor = v.Minor;
                 buildNumber = v.Build;
